@@ -298,7 +298,7 @@ namespace PictureMap
                 var rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
                 if (null != rootFrame)
                 {
-                    rootFrame.Navigate(new Uri("/Pict", UriKind.Relative));
+                    rootFrame.Navigate(new Uri("/Pict.xaml", UriKind.Relative));
                 }
             }
             catch (Exception)

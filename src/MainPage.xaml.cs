@@ -148,7 +148,7 @@ namespace PictureMap
                         // written before navigating.
                         Storage.Write("MySelectedPictures", items);
                         PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
-                        frame.Navigate(new Uri("/BingMap", UriKind.Relative));
+                        frame.Navigate(new Uri("/BingMap.xaml", UriKind.Relative));
                         return;
                     }
                     else
@@ -302,7 +302,7 @@ namespace PictureMap
                 });
                 Storage.Write("MySelectedPictures", filenames);
                 PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
-                frame.Navigate(new Uri("/BingMap", UriKind.Relative));
+                frame.Navigate(new Uri("/BingMap.xaml", UriKind.Relative));
             }
             catch (Exception) { }
         }
