@@ -383,12 +383,12 @@ namespace PictureMap
                     targetidx--;
                 }
             }
-            // The selected pin is rotated to the front and the children are re-added in that
-            // order, so the selected pin ends up first in Children and the one before it ends up
-            // last. Only the order changes; the same pins are kept.
+            // The children are re-added in order starting just after the selected pin, so the
+            // selected pin ends up last in Children, drawn above the others. Only the order
+            // changes; the same pins are kept.
             TargetPin = mapBing.Children[targetidx] as Pushpin;
             List<Pushpin> reorderstack = new List<Pushpin>();
-            for (int i = targetidx; i < mapBing.Children.Count() + targetidx; i++)
+            for (int i = targetidx + 1; i <= mapBing.Children.Count() + targetidx; i++)
             {
                 if (i < mapBing.Children.Count())
                 {
@@ -404,8 +404,7 @@ namespace PictureMap
                 mapBing.Children.RemoveAt(i);
             }
             reorderstack.ToList().ForEach(x => mapBing.Children.Add(x));
-            // The view is centred on the last child after the rotation, which is the pin just
-            // before TargetPin in the new order, not TargetPin itself.
+            // The view is centred on the last child after the rotation, which is TargetPin.
             var pin = (Pushpin)mapBing.Children[mapBing.Children.Count() - 1];
             mapBing.SetView(new GeoCoordinate { Latitude = pin.Location.Latitude, Longitude = pin.Location.Longitude }, mapBing.ZoomLevel);
         }
