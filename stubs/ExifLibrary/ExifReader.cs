@@ -181,8 +181,9 @@ namespace ExifLibrary
                 // Orientations without a member (the mirrored ones) stay Undefined, as the phone's
                 // settings can't store an enum value that has no name; Pict shows both unturned.
                 case 0x0112:
-                    if (Enum.IsDefined(typeof(ExifOrientation), (int)Number(entry)))
-                        info.Orientation = (ExifOrientation)Number(entry);
+                    int orientation = (int)Number(entry);
+                    if (Enum.IsDefined(typeof(ExifOrientation), orientation))
+                        info.Orientation = (ExifOrientation)orientation;
                     break;
                 case 0x011A: info.XResolution = Rationals(entry, 1)[0]; break;
                 case 0x011B: info.YResolution = Rationals(entry, 1)[0]; break;
