@@ -31,6 +31,11 @@ namespace PictureMap
         /// instead of reading pictures; cleared again on return.
         /// </summary>
         private bool IsPause;
+        /// <summary>
+        /// Set while DoWork runs, so coming back to the page before it finds a photo does not
+        /// queue a second scan.
+        /// </summary>
+        private bool IsScanning;
 
         // コンストラクター
         public MainPage()
@@ -104,18 +109,21 @@ namespace PictureMap
                 {
                     //ビュー表示
                     lstCameraRoll.ItemsSource = App.CameraRollItems;
-                    // The scan runs only when the shared list is empty, so returning from the map
-                    // does not rescan or duplicate items. A null list already fails at the next
-                    // Count and lands in the empty catch.
+                    // The scan runs only when the shared list is empty and no scan is running, so
+                    // returning to the page does not rescan or duplicate items. A null list already
+                    // fails at the next Count and lands in the empty catch.
                     bool bfLoad = false;
                     if (App.CameraRollItems == null) { bfLoad = true; }
                     if (App.CameraRollItems.Count == 0) { bfLoad = true; }//画像データが読み込まれていない
-                    if (bfLoad)
+                    if (bfLoad && !IsScanning)
+                    {
+                        IsScanning = true;
                         ThreadPool.QueueUserWorkItem(o =>
                         {
                             DoWork();
                         }
                         );
+                    }
                 }
                 catch (Exception) { }
                 return;
@@ -133,6 +141,7 @@ namespace PictureMap
                     Stream stream;
                     stream = picture.GetImage();
                     ExifLibrary.ExifReader reader = new ExifLibrary.ExifReader(stream);
+                    stream.Close();
                     // A latitude of 0° 0' 0" is treated as no GPS data, so a photo lying exactly
                     // on the equator and prime meridian would be rejected.
                     if (reader.info.GpsLatitude[0] + reader.info.GpsLatitude[1] + reader.info.GpsLatitude[2] != 0)
@@ -205,6 +214,7 @@ namespace PictureMap
                 }
                 var iMageStream = z.GetImage();
                 ExifLibrary.ExifReader reader = new ExifLibrary.ExifReader(iMageStream);
+                iMageStream.Close();
                 if (reader.info.GpsLatitude[0] + reader.info.GpsLatitude[1] + reader.info.GpsLatitude[2] != 0)
                 {
                     lstCameraRoll.Dispatcher.BeginInvoke(() =>
@@ -228,6 +238,7 @@ namespace PictureMap
             {
                 progressBar1.IsIndeterminate = false;
                 progressBar1.Visibility = Visibility.Collapsed;
+                IsScanning = false;
             });
         }
 

@@ -267,7 +267,9 @@ namespace PictureMap
                     imgPhoto.Source = bi;
                     imgPhoto.UpdateLayout();
                 }
+                strm.Close();
             });
+            ml.Dispose();
 
             // Reuses the existing collection when there is one, so bound views see a Clear
             // followed by Adds rather than a new instance.

@@ -137,8 +137,8 @@ namespace PictureMap
                 btmimg = new BitmapImage();
                 // A null stream from GetFileStream makes SetSource throw, which is swallowed, so
                 // the caller gets a BitmapImage with no source rather than null.
-                var fileStream = Storage.GetFileStream(fname, fmode, accesstype);
-                btmimg.SetSource(fileStream);
+                using (var fileStream = Storage.GetFileStream(fname, fmode, accesstype))
+                    btmimg.SetSource(fileStream);
             }
             catch (Exception) { }
             return btmimg;
@@ -170,10 +170,9 @@ namespace PictureMap
                 var fileStream = CreateFileStream(fname);
                 if (fileStream != null)
                 {
-                    // The stream is closed only when SaveJpeg succeeds; if it throws, the stream
-                    // stays open.
-                    wvh.SaveJpeg(fileStream, width, height, orientation, quality);
-                    fileStream.Close();
+                    // The stream is closed whether SaveJpeg succeeds or throws.
+                    using (fileStream)
+                        wvh.SaveJpeg(fileStream, width, height, orientation, quality);
                 }
             }
             catch (Exception) { }

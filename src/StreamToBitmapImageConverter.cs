@@ -23,8 +23,10 @@ namespace PictureMap
                 //転送データをもとに、保存先からカバー写真を取得
                 (from x in ml.Pictures where x.Name.Equals(value.ToString()) select x).ToList().ForEach(y =>
                 {
-                    bm.SetSource(y.GetThumbnail());
+                    using (var thumbnail = y.GetThumbnail())
+                        bm.SetSource(thumbnail);
                 });
+                ml.Dispose();
             }
             catch (Exception)
             {
