@@ -55,7 +55,7 @@ namespace PictureMap
         {
             try
             {
-                object value = Storage.Read("MySelectedPictures");
+                object value = Storage.Read(App.MySelectedPicturesKey);
                 if (value != null)
                 {
                     // The children are cleared before the pins are rebuilt, because Loaded can
@@ -292,9 +292,9 @@ namespace PictureMap
                 PictureItems picitem = (PictureItems)((ContentControl)(sender as Pushpin)).Content;
                 ObservableCollection<PictureItems> items = new ObservableCollection<PictureItems>();
                 items.Add(picitem);
-                // The tapped picture is stored as a one-item collection under "MyViewPicture"
+                // The tapped picture is stored as a one-item collection under MyViewPictureKey
                 // before navigating, so it is in place when the next page loads.
-                Storage.Write("MyViewPicture", items);
+                Storage.Write(App.MyViewPictureKey, items);
                 var rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
                 if (null != rootFrame)
                 {

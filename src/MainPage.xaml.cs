@@ -155,7 +155,7 @@ namespace PictureMap
                                 ExifInfo = reader.info });
                         // The map page reads its pictures from this settings key, so it must be
                         // written before navigating.
-                        Storage.Write("MySelectedPictures", items);
+                        Storage.Write(App.MySelectedPicturesKey, items);
                         PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
                         frame.Navigate(new Uri("/BingMap.xaml", UriKind.Relative));
                         return;
@@ -311,7 +311,7 @@ namespace PictureMap
                     filenames.Add((PictureItems)y);
 
                 });
-                Storage.Write("MySelectedPictures", filenames);
+                Storage.Write(App.MySelectedPicturesKey, filenames);
                 PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
                 frame.Navigate(new Uri("/BingMap.xaml", UriKind.Relative));
             }
