@@ -41,8 +41,8 @@ namespace PictureMap
         private bool IsZoomIn = true;
         private bool IsNext = true;
         private Pushpin TargetPin;
-        private double XSummary = 0;
-        private double ZSummary = 0;
+        private double XTotal = 0;
+        private double ZTotal = 0;
 
         public BingMap()
         {
@@ -204,10 +204,10 @@ namespace PictureMap
             // 當 X 軸有較大變化時移到下一個 pin
             if (e.DeviceAcceleration.X >= 0.4)
             {
-                XSummary += e.DeviceAcceleration.X;
-                if (XSummary > 4)
+                XTotal += e.DeviceAcceleration.X;
+                if (XTotal > 4)
                 {
-                    XSummary = 0;
+                    XTotal = 0;
                     // The shake reuses the direction of the last button press: after "back" is
                     // pressed, later shakes also step backwards.
                     NextPin(IsNext);
@@ -217,10 +217,10 @@ namespace PictureMap
             // 當 Z 軸有較大變化時地圖縮放
             if (e.DeviceAcceleration.Z >= 0.4)
             {
-                ZSummary += e.DeviceAcceleration.Z;
-                if (ZSummary > 4)
+                ZTotal += e.DeviceAcceleration.Z;
+                if (ZTotal > 4)
                 {
-                    ZSummary = 0;
+                    ZTotal = 0;
                     // The tilt zoom follows the last zoom button that was tapped. It zooms in
                     // until the "-" button has been tapped.
                     if (IsZoomIn)

@@ -112,10 +112,10 @@ namespace PictureMap
                     // The scan runs only when the shared list is empty and no scan is running, so
                     // returning to the page does not rescan or duplicate items. A null list already
                     // fails at the next Count and lands in the empty catch.
-                    bool bfLoad = false;
-                    if (App.CameraRollItems == null) { bfLoad = true; }
-                    if (App.CameraRollItems.Count == 0) { bfLoad = true; }//画像データが読み込まれていない
-                    if (bfLoad && !IsScanning)
+                    bool needsLoad = false;
+                    if (App.CameraRollItems == null) { needsLoad = true; }
+                    if (App.CameraRollItems.Count == 0) { needsLoad = true; }//画像データが読み込まれていない
+                    if (needsLoad && !IsScanning)
                     {
                         IsScanning = true;
                         ThreadPool.QueueUserWorkItem(o =>
@@ -212,9 +212,9 @@ namespace PictureMap
                 {
                     Thread.Sleep(100);
                 }
-                var iMageStream = z.GetImage();
-                ExifLibrary.ExifReader reader = new ExifLibrary.ExifReader(iMageStream);
-                iMageStream.Close();
+                var imageStream = z.GetImage();
+                ExifLibrary.ExifReader reader = new ExifLibrary.ExifReader(imageStream);
+                imageStream.Close();
                 if (reader.info.GpsLatitude[0] + reader.info.GpsLatitude[1] + reader.info.GpsLatitude[2] != 0)
                 {
                     lstCameraRoll.Dispatcher.BeginInvoke(() =>
@@ -263,24 +263,24 @@ namespace PictureMap
                 // toggled.
                 if (App.CameraRollItems.Where(x => x.FileName == fkey).ToList().Count > 0)
                 {
-                    var resultitems = App.CameraRollItems.Where(x => x.FileName == fkey).First();
+                    var resultItem = App.CameraRollItems.Where(x => x.FileName == fkey).First();
                     // ImageOpacity doubles as the checked flag here: 1 means unchecked, 0.5 means
                     // checked.
-                    if (resultitems.ImageOpacity == 1)
+                    if (resultItem.ImageOpacity == 1)
                     {
                         // A tick past the limit is silently ignored.
                         if (App.CameraRollItems.Where(x => x.Checked).Count() < max_select_count)
                         {
-                            resultitems.ImageOpacity = 0.5;
-                            resultitems.CheckImgOpacity = 1.0;
-                            resultitems.Checked = true;
+                            resultItem.ImageOpacity = 0.5;
+                            resultItem.CheckImgOpacity = 1.0;
+                            resultItem.Checked = true;
                         }
                     }
                     else
                     {
-                        resultitems.ImageOpacity = 1;
-                        resultitems.CheckImgOpacity = 0.0;
-                        resultitems.Checked = false;
+                        resultItem.ImageOpacity = 1;
+                        resultItem.CheckImgOpacity = 0.0;
+                        resultItem.Checked = false;
                     }
                         
                 }
@@ -305,13 +305,13 @@ namespace PictureMap
 
                 // The selection is taken from the list's Items in display order, which is newest
                 // first.
-                ObservableCollection<PictureItems> filenames = new ObservableCollection<PictureItems>();
+                ObservableCollection<PictureItems> selectedItems = new ObservableCollection<PictureItems>();
                 ((from PictureItems x in lstCameraRoll.Items where ((PictureItems)x).Checked == true select x).ToList()).ForEach(y =>
                 {
-                    filenames.Add((PictureItems)y);
+                    selectedItems.Add((PictureItems)y);
 
                 });
-                Storage.Write(App.MySelectedPicturesKey, filenames);
+                Storage.Write(App.MySelectedPicturesKey, selectedItems);
                 PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;
                 frame.Navigate(new Uri("/BingMap.xaml", UriKind.Relative));
             }

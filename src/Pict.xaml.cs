@@ -289,17 +289,17 @@ namespace PictureMap
             TargetExifList.Add(new ExifList { ItemName = "FileSize", ItemValue = TargetPict.ExifInfo.FileSize.ToString() });
             TargetExifList.Add(new ExifList { ItemName = "Flash", ItemValue = TargetPict.ExifInfo.Flash.ToString() });
             TargetExifList.Add(new ExifList { ItemName = "FNumber", ItemValue = TargetPict.ExifInfo.FNumber.ToString() });
-            // tmp keeps the latitude reference if the longitude reference is empty, so the
+            // refLetter keeps the latitude reference if the longitude reference is empty, so the
             // longitude line can show the latitude's letter.
-            string tmp = "";
+            string refLetter = "";
             if (TargetPict.ExifInfo.GpsLatitudeRef.ToString().Length > 0)
-                tmp = TargetPict.ExifInfo.GpsLatitudeRef.ToString().Substring(0, 1);
+                refLetter = TargetPict.ExifInfo.GpsLatitudeRef.ToString().Substring(0, 1);
             // Formats as degrees.minutes.seconds.letter, for example 35.40.12.N, using only the
             // first letter of the reference's text.
-            TargetExifList.Add(new ExifList { ItemName = "GpsLatitude", ItemValue = string.Format("{0}.{1}.{2}.{3}",TargetPict.ExifInfo.GpsLatitude[0],TargetPict.ExifInfo.GpsLatitude[1],TargetPict.ExifInfo.GpsLatitude[2],tmp) });
+            TargetExifList.Add(new ExifList { ItemName = "GpsLatitude", ItemValue = string.Format("{0}.{1}.{2}.{3}",TargetPict.ExifInfo.GpsLatitude[0],TargetPict.ExifInfo.GpsLatitude[1],TargetPict.ExifInfo.GpsLatitude[2],refLetter) });
             if (TargetPict.ExifInfo.GpsLongitudeRef.ToString().Length > 0)
-                tmp = TargetPict.ExifInfo.GpsLongitudeRef.ToString().Substring(0, 1);
-            TargetExifList.Add(new ExifList { ItemName = "GpsLongitude", ItemValue = string.Format("{0}.{1}.{2}.{3}", TargetPict.ExifInfo.GpsLongitude[0], TargetPict.ExifInfo.GpsLongitude[1], TargetPict.ExifInfo.GpsLongitude[2], tmp) });
+                refLetter = TargetPict.ExifInfo.GpsLongitudeRef.ToString().Substring(0, 1);
+            TargetExifList.Add(new ExifList { ItemName = "GpsLongitude", ItemValue = string.Format("{0}.{1}.{2}.{3}", TargetPict.ExifInfo.GpsLongitude[0], TargetPict.ExifInfo.GpsLongitude[1], TargetPict.ExifInfo.GpsLongitude[2], refLetter) });
             TargetExifList.Add(new ExifList { ItemName = "Height", ItemValue = TargetPict.ExifInfo.Height.ToString() });
             TargetExifList.Add(new ExifList { ItemName = "IsColor", ItemValue = TargetPict.ExifInfo.IsColor.ToString() });
             TargetExifList.Add(new ExifList { ItemName = "IsValid", ItemValue = TargetPict.ExifInfo.IsValid.ToString() });

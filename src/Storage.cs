@@ -21,13 +21,13 @@ namespace PictureMap
         #region "isolateStore functions"
         public static bool IsExistsKey(string key)
         {
-            bool is_adnd = false;
+            bool exists = false;
             try
             {
-                is_adnd = isolateStore.Contains(key);
+                exists = isolateStore.Contains(key);
             }
             catch (Exception) { }
-            return is_adnd;
+            return exists;
         }
 
         public static object Read(string key)
@@ -89,14 +89,14 @@ namespace PictureMap
         #region "isolate stored file functions"
         public static bool IsExistsFile(string filename)
         {
-            bool is_adnd = false;
+            bool exists = false;
 
             try
             {
-                is_adnd = isolateStoreFile.FileExists(filename);
+                exists = isolateStoreFile.FileExists(filename);
             }
             catch (Exception) { }
-            return is_adnd;
+            return exists;
         }
         /// <summary>
         /// 指定したファイル名のファイルストリームを取得する
@@ -166,13 +166,13 @@ namespace PictureMap
         {
             try
             {
-                var wvh = new WriteableBitmap(btmimage);
+                var writeableBitmap = new WriteableBitmap(btmimage);
                 var fileStream = CreateFileStream(fname);
                 if (fileStream != null)
                 {
                     // The stream is closed whether SaveJpeg succeeds or throws.
                     using (fileStream)
-                        wvh.SaveJpeg(fileStream, width, height, orientation, quality);
+                        writeableBitmap.SaveJpeg(fileStream, width, height, orientation, quality);
                 }
             }
             catch (Exception) { }
