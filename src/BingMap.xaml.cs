@@ -111,16 +111,14 @@ namespace PictureMap
                 }
                 if (App.IsRoadMode)
                 {
-                    var mode = new RoadMode();
-                    if (mapBing.Mode.GetType() != mode.GetType())
+                    if (mapBing.Mode.GetType() != typeof(RoadMode))
                     {
                         mapBing.Mode = new RoadMode();
                     }
                 }
                 else
                 {
-                    var mode = new AerialMode();
-                    if (mapBing.Mode.GetType() != mode.GetType())
+                    if (mapBing.Mode.GetType() != typeof(AerialMode))
                     {
                         mapBing.Mode = new AerialMode();
                     }
@@ -245,7 +243,7 @@ namespace PictureMap
             // The view and mode are saved on leaving, so BingMap_Loaded can restore them on the
             // next visit.
             App.MapCenter = mapBing.Center;
-            App.ZoomLevelValue = (double)mapBing.ZoomLevel;
+            App.ZoomLevelValue = mapBing.ZoomLevel;
             if (mapBing.Mode is RoadMode)
             {
                 App.IsRoadMode = true;
@@ -289,7 +287,7 @@ namespace PictureMap
             {
                 // Each pin's Content is the PictureItems it was built from in BingMap_Loaded, so
                 // it can be cast back here.
-                PictureItems picitem = (PictureItems)((ContentControl)(sender as Pushpin)).Content;
+                PictureItems picitem = (PictureItems)(sender as Pushpin).Content;
                 ObservableCollection<PictureItems> items = new ObservableCollection<PictureItems>();
                 items.Add(picitem);
                 // The tapped picture is stored as a one-item collection under MyViewPictureKey
@@ -403,7 +401,7 @@ namespace PictureMap
             {
                 mapBing.Children.RemoveAt(i);
             }
-            reorderstack.ToList().ForEach(x => mapBing.Children.Add(x));
+            reorderstack.ForEach(x => mapBing.Children.Add(x));
             // The view is centred on the last child after the rotation, which is TargetPin.
             var pin = (Pushpin)mapBing.Children[mapBing.Children.Count() - 1];
             mapBing.SetView(new GeoCoordinate { Latitude = pin.Location.Latitude, Longitude = pin.Location.Longitude }, mapBing.ZoomLevel);

@@ -138,8 +138,7 @@ namespace PictureMap
                 {
                     var ml = new Microsoft.Xna.Framework.Media.MediaLibrary();
                     Picture picture = ml.GetPictureFromToken(NavigationContext.QueryString["token"]);
-                    Stream stream;
-                    stream = picture.GetImage();
+                    Stream stream = picture.GetImage();
                     ExifLibrary.ExifReader reader = new ExifLibrary.ExifReader(stream);
                     stream.Close();
                     // A latitude of 0° 0' 0" is treated as no GPS data, so a photo lying exactly
@@ -306,9 +305,9 @@ namespace PictureMap
                 // The selection is taken from the list's Items in display order, which is newest
                 // first.
                 ObservableCollection<PictureItems> selectedItems = new ObservableCollection<PictureItems>();
-                ((from PictureItems x in lstCameraRoll.Items where ((PictureItems)x).Checked == true select x).ToList()).ForEach(y =>
+                (from PictureItems x in lstCameraRoll.Items where x.Checked == true select x).ToList().ForEach(y =>
                 {
-                    selectedItems.Add((PictureItems)y);
+                    selectedItems.Add(y);
 
                 });
                 Storage.Write(App.MySelectedPicturesKey, selectedItems);
@@ -323,7 +322,7 @@ namespace PictureMap
         /// </summary>
         private void PivotItem_DoubleTap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            (from producteItem in App.CameraRollItems select producteItem).ToList().ForEach(x =>
+            App.CameraRollItems.ToList().ForEach(x =>
                 {
                     if (x.Checked == true)
                     {
